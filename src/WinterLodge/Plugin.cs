@@ -1,6 +1,7 @@
 /*
  * Plugin entry point. Awake first stores the logger that the other classes write to, then creates
- * one Harmony instance and passes it to each init step in turn.
+ * one Harmony instance and passes it to each init step in turn. MyPluginInfo holds the plugin's
+ * identifier, name and version strings.
  */
 using BepInEx;
 using BepInEx.Configuration;
@@ -25,4 +26,11 @@ public class Plugin : BaseUnityPlugin
         SnowShipShelter.Init();
         Logger.LogInfo($"Plugin {MyPluginInfo.PLUGIN_GUID} {MyPluginInfo.PLUGIN_VERSION} is loaded!");
     }
+}
+
+public static class MyPluginInfo
+{
+    public const string PLUGIN_GUID = "WinterLodge";
+    public const string PLUGIN_NAME = "WinterLodge";
+    public const string PLUGIN_VERSION = "1.2.0";
 }
