@@ -6,8 +6,10 @@
  */
 using System.Linq;
 using Dawn;
+using GameNetcodeStuff;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using WeatherRegistry;
 
 namespace WinterLodge.Example;
 
@@ -25,7 +27,19 @@ public static class Host
     };
     public static DawnMoonInfo Moon { get; } = new(Level, new CustomMoonSceneInfo(NormalScene, 100),
         new CustomMoonSceneInfo(FestiveScene, 100));
+    /// <summary>A level of another moon, for what the plug-in leaves alone.</summary>
+    public static SelectableLevel OtherLevel { get; } = new() { sceneName = "OtherScene", PlanetName = "Other" };
+    /// <summary>WeatherRegistry's weathers, each with a weight of its own; Snowy is a registered, not a vanilla, type.</summary>
+    public static Weather[] Weathers { get; } =
+    [
+        new("None", LevelWeatherType.None, 100), new("Snowy", (LevelWeatherType)6, 30),
+        new("Eclipsed", LevelWeatherType.Eclipsed, 20), new("Foggy", LevelWeatherType.Foggy, 40),
+        new("Rainy", LevelWeatherType.Rainy, 70)
+    ];
     public static Plugin? Plugin { get; private set; }
+    public static PlayerControllerB Player { get; private set; } = null!;
+    /// <summary>The loaded scene's objects sit under this root.</summary>
+    public static GameObject? Root { get; private set; }
     /// <summary>The scene of the current landing, null between landings.</summary>
     public static string? Scene { get; private set; }
 
@@ -36,6 +50,10 @@ public static class Host
         StartOfRound.Instance = new StartOfRound();
         StartOfRound.Instance.allItemsList.itemsList = [.. Level.spawnableScrap.Select(s => s.spawnableItem!),
             new Item { name = "SodaCanRed" }];
+        StartOfRound.Instance.footstepSurfaces = [new() { surfaceTag = "Gravel" }, new() { surfaceTag = "Snow" },
+            new() { surfaceTag = "Rock" }];
+        Player = new GameObject("Player").AddComponent<PlayerControllerB>();
+        StartOfRound.Instance.allPlayerScripts = [Player];
         RoundManager.Instance = new RoundManager();
         LethalContent.Moons.Add(Moon);
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
@@ -49,6 +67,8 @@ public static class Host
         StartOfRound.Instance!.currentLevel = RoundManager.Instance!.currentLevel = Level;
         Scene = Moon.RollScene(new SpawnWeightContext(Moon))!.SceneName;
         SceneManager.LoadScene(Scene);
+        Root = new GameObject(Scene);
+        BuildTerrain();
         RoundManager.Instance.RefreshEnemiesList();
         RoundManager.Instance.SpawnScrapInLevel();
         return Scene;
@@ -57,8 +77,48 @@ public static class Host
     public static void TakeOff()
     {
         if (Scene != null) SceneManager.UnloadScene(Scene);
+        Root?.SetActive(false);
+        Terrain.activeTerrain = null;
         Scene = null;
     }
+
+    /// <summary>
+    /// A 300 m terrain at the origin with the layers Snow, RockCliff and DirtPath, each strongest
+    /// in its own third along x.
+    /// </summary>
+    private static void BuildTerrain()
+    {
+        GameObject terrain = new("Terrain");
+        terrain.transform.parent = Root!.transform;
+        Terrain.activeTerrain = terrain.AddComponent<Terrain>();
+        Terrain.activeTerrain.terrainData = new TerrainData
+        {
+            terrainLayers = [new() { name = "Snow" }, new() { name = "RockCliff" }, new() { name = "DirtPath" }],
+            size = new Vector3(300f, 50f, 300f)
+        };
+        float[,,] alphas = new float[3, 3, 3];
+        for (int z = 0; z < 3; z++)
+            for (int x = 0; x < 3; x++)
+                for (int layer = 0; layer < 3; layer++)
+                    alphas[z, x, layer] = layer == x ? 0.7f : 0.15f;
+        StartOfRound.Instance!.currentTerrainAlphaMaps = alphas;
+    }
+
+    /// <summary>The footstep surface that the game asks for with the player standing on the terrain at (x, z).</summary>
+    public static string Footstep(float x, float z)
+    {
+        Player.transform.position = Player.hit.point = new Vector3(x, 0f, z);
+        Player.standingOnTerrain = true;
+        Player.GetCurrentMaterialStandingOn(false);
+        return StartOfRound.Instance!.footstepSurfaces[Player.currentFootstepSurfaceIndex].surfaceTag;
+    }
+
+    /// <summary>Each weather's weight and its origin on the level, as WeatherRegistry asks for them.</summary>
+    public static string WeatherWeights(SelectableLevel level) => string.Join(", ", Weathers.Select(w =>
+    {
+        (int weight, Enums.WeatherWeightType origin) = w.GetWeightWithOrigin(level);
+        return $"{w.Name} {weight} ({origin})";
+    }));
 
     /// <summary>The level's enemy and scrap weights, as "name weight" pairs.</summary>
     public static string Weights() => string.Join(", ",

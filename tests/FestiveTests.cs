@@ -14,9 +14,8 @@ public class FestiveTests : IDisposable
 
     private static string LandWith(FestiveMode mode, bool spawnWeights = true)
     {
-        Loaded.Setting<FestiveMode>("Festive", "Mode").Value = mode;
         Loaded.Setting<bool>("Festive", "FestiveSpawnWeights").Value = spawnWeights;
-        return Host.Land();
+        return Loaded.Land(mode);
     }
 
     public void Dispose()

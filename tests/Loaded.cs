@@ -33,6 +33,13 @@ internal static class Loaded
 
     public static int Mark => log.ToString().Length;
 
+    /// <summary>One landing of the host's, with the festive Mode set first.</summary>
+    public static string Land(FestiveMode mode)
+    {
+        Setting<FestiveMode>("Festive", "Mode").Value = mode;
+        return Host.Land();
+    }
+
     /// <summary>The entry that the plug-in bound under the key.</summary>
     public static ConfigEntry<T> Setting<T>(string section, string key) => Plugin.Config.Bind(section, key, default(T)!, "");
 }
