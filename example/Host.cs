@@ -40,6 +40,14 @@ public static class Host
     public static PlayerControllerB Player { get; private set; } = null!;
     /// <summary>The loaded scene's objects sit under this root.</summary>
     public static GameObject? Root { get; private set; }
+    /// <summary>The snowfall effect, its child system, and a particle system of something else.</summary>
+    public static ParticleSystem[] ParticleSystems { get; private set; } = [];
+    /// <summary>The bulb materials of the festive scene's garland.</summary>
+    public static Material[] Bulbs { get; } = [new() { name = "Red" }, new() { name = "Green" }, new() { name = "Blue" }];
+    /// <summary>The festive scene's garland, null on the normal scene.</summary>
+    public static GarlandColorCycle? Garland { get; private set; }
+    /// <summary>Seconds per frame that the host runs.</summary>
+    public const float Frame = 0.1f;
     /// <summary>The scene of the current landing, null between landings.</summary>
     public static string? Scene { get; private set; }
 
@@ -52,6 +60,7 @@ public static class Host
             new Item { name = "SodaCanRed" }];
         StartOfRound.Instance.footstepSurfaces = [new() { surfaceTag = "Gravel" }, new() { surfaceTag = "Snow" },
             new() { surfaceTag = "Rock" }];
+        StartOfRound.Instance.shipInnerRoomBounds = new GameObject("ShipInnerRoom").AddComponent<Collider>();
         Player = new GameObject("Player").AddComponent<PlayerControllerB>();
         StartOfRound.Instance.allPlayerScripts = [Player];
         RoundManager.Instance = new RoundManager();
@@ -69,6 +78,8 @@ public static class Host
         SceneManager.LoadScene(Scene);
         Root = new GameObject(Scene);
         BuildTerrain();
+        BuildSnow();
+        Garland = Scene == FestiveScene ? BuildGarland() : null;
         RoundManager.Instance.RefreshEnemiesList();
         RoundManager.Instance.SpawnScrapInLevel();
         return Scene;
@@ -102,6 +113,84 @@ public static class Host
                 for (int layer = 0; layer < 3; layer++)
                     alphas[z, x, layer] = layer == x ? 0.7f : 0.15f;
         StartOfRound.Instance!.currentTerrainAlphaMaps = alphas;
+    }
+
+    private static ParticleSystem Particles(string name, Transform parent)
+    {
+        GameObject particles = new(name);
+        particles.transform.parent = parent;
+        return particles.AddComponent<ParticleSystem>();
+    }
+
+    /// <summary>
+    /// The snowfall as the weather puts it in the scene: SnowyWeatherEffect(Clone) with a child
+    /// system whose trigger already holds a collider; and a fireplace's sparks with a trigger of
+    /// their own.
+    /// </summary>
+    private static void BuildSnow()
+    {
+        ParticleSystem snow = Particles("SnowyWeatherEffect(Clone)", Root!.transform);
+        ParticleSystem flakes = Particles("Flakes", snow.transform);
+        ParticleSystem.TriggerModule flakesTrigger = flakes.trigger;
+        flakesTrigger.AddCollider(new GameObject("Ground").AddComponent<Collider>());
+        ParticleSystem sparks = Particles("FireplaceSparks", Root.transform);
+        ParticleSystem.TriggerModule sparksTrigger = sparks.trigger;
+        sparksTrigger.enabled = true;
+        sparksTrigger.AddCollider(new GameObject("Hearth").AddComponent<Collider>());
+        sparksTrigger.enter = ParticleSystemOverlapAction.Callback;
+        ParticleSystems = [snow, flakes, sparks];
+    }
+
+    /// <summary>A system's trigger: enabled, its colliders, and its enter, inside, outside and exit actions.</summary>
+    public static string Trigger(ParticleSystem system)
+    {
+        ParticleSystem.TriggerModule trigger = system.trigger;
+        string colliders = string.Join(" ", Enumerable.Range(0, trigger.colliderCount).Select(i => trigger.GetCollider(i).name));
+        return $"{system.name}: enabled {trigger.enabled}, colliders [{colliders}], enter {trigger.enter}, "
+            + $"inside {trigger.inside}, outside {trigger.outside}, exit {trigger.exit}";
+    }
+
+    /// <summary>
+    /// A garland cycling Red, Green and Blue every 1.5 s, with light colours for the first two,
+    /// over bulbs on Red and on Blue, each with a light, and bulbs on Gold outside the pattern.
+    /// </summary>
+    private static GarlandColorCycle BuildGarland()
+    {
+        GameObject garland = new("Garland", active: false);
+        garland.transform.parent = Root!.transform;
+        GarlandColorCycle cycle = garland.AddComponent<GarlandColorCycle>();
+        cycle.materials = Bulbs;
+        cycle.lightColors = [new Color(1f, 0f, 0f), new Color(0f, 1f, 0f)];
+        cycle.interval = 1.5f;
+        foreach ((string name, Material material) in new[] { ("BulbsA", Bulbs[0]), ("BulbsB", Bulbs[2]), ("BulbsC", new Material { name = "Gold" }) })
+        {
+            GameObject bulbs = new(name);
+            bulbs.transform.parent = garland.transform;
+            bulbs.AddComponent<Renderer>().sharedMaterial = material;
+            GameObject light = new(name + "Light");
+            light.transform.parent = bulbs.transform;
+            light.AddComponent<Light>().color = new Color(1f, 1f, 1f);
+        }
+        garland.SetActive(true);
+        return cycle;
+    }
+
+    /// <summary>Each bulb child's material and its light's colour.</summary>
+    public static string GarlandState() => Garland == null ? "" : string.Join(", ",
+        Garland.transform.Cast<Transform>().Select(bulbs =>
+        {
+            Color c = bulbs.GetComponentsInChildren<Light>(true)[0].color;
+            return $"{bulbs.name} {bulbs.GetComponent<Renderer>()!.sharedMaterial!.name} light ({c.r:0.#}, {c.g:0.#}, {c.b:0.#})";
+        }));
+
+    /// <summary>Runs frames of <see cref="Frame"/> seconds for about that long, calling back after each.</summary>
+    public static void Run(float seconds, System.Action? afterFrame = null)
+    {
+        for (int i = 0; i < System.Math.Round(seconds / Frame); i++)
+        {
+            Time.RunFrame(Frame);
+            afterFrame?.Invoke();
+        }
     }
 
     /// <summary>The footstep surface that the game asks for with the player standing on the terrain at (x, z).</summary>
