@@ -46,6 +46,10 @@ public static class Host
     public static Material[] Bulbs { get; } = [new() { name = "Red" }, new() { name = "Green" }, new() { name = "Blue" }];
     /// <summary>The festive scene's garland, null on the normal scene.</summary>
     public static GarlandColorCycle? Garland { get; private set; }
+    /// <summary>The moon's pond, a 10 m square of water at height 0 from (20, 20) to (30, 30).</summary>
+    public static WaterSound? Pond { get; private set; }
+    /// <summary>A Medium enemy outside, that walks into the pond.</summary>
+    public static EnemyAI? Enemy { get; private set; }
     /// <summary>Seconds per frame that the host runs.</summary>
     public const float Frame = 0.1f;
     /// <summary>The scene of the current landing, null between landings.</summary>
@@ -62,7 +66,12 @@ public static class Host
             new() { surfaceTag = "Rock" }];
         StartOfRound.Instance.shipInnerRoomBounds = new GameObject("ShipInnerRoom").AddComponent<Collider>();
         Player = new GameObject("Player").AddComponent<PlayerControllerB>();
+        GameObject camera = new("PlayerCamera");
+        camera.transform.parent = Player.transform;
+        Player.gameplayCamera = camera.AddComponent<Camera>();
+        StartOfRound.Instance.audioListener = camera.AddComponent<AudioListener>();
         StartOfRound.Instance.allPlayerScripts = [Player];
+        GameNetworkManager.Instance = new GameNetworkManager { localPlayerController = Player };
         RoundManager.Instance = new RoundManager();
         LethalContent.Moons.Add(Moon);
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
@@ -80,6 +89,8 @@ public static class Host
         BuildTerrain();
         BuildSnow();
         Garland = Scene == FestiveScene ? BuildGarland() : null;
+        Pond = BuildPond(new Vector3(20f, 0f, 20f), [.. Enumerable.Range(0, 10).SelectMany(z => new[] { z, 0, 9 })]);
+        Enemy = AddEnemy(EnemySize.Medium);
         RoundManager.Instance.RefreshEnemiesList();
         RoundManager.Instance.SpawnScrapInLevel();
         return Scene;
@@ -89,6 +100,7 @@ public static class Host
     {
         if (Scene != null) SceneManager.UnloadScene(Scene);
         Root?.SetActive(false);
+        RoundManager.Instance!.SpawnedEnemies.Clear();
         Terrain.activeTerrain = null;
         Scene = null;
     }
@@ -182,6 +194,77 @@ public static class Host
             Color c = bulbs.GetComponentsInChildren<Light>(true)[0].color;
             return $"{bulbs.name} {bulbs.GetComponent<Renderer>()!.sharedMaterial!.name} light ({c.r:0.#}, {c.g:0.#}, {c.b:0.#})";
         }));
+
+    /// <summary>
+    /// A pond in the scene at the point, painted by runs of (z, first x, last x) cells of 1 m, with
+    /// a looping shore source heard to 40 m and a voice of the given number of copies. Its fields
+    /// are filled before it is made active, as a scene holds them, so its Awake sees them.
+    /// </summary>
+    public static WaterSound BuildPond(Vector3 at, int[] runs, int voices = 4)
+    {
+        GameObject pond = new("Pond", active: false);
+        pond.transform.parent = Root!.transform;
+        pond.transform.position = at;
+        WaterSound water = pond.AddComponent<WaterSound>();
+        water.runs = runs;
+        water.voices = voices;
+        water.shore = Source("Shore", pond.transform, Clip("ShoreLoop", 8f));
+        water.shore.loop = true;
+        water.shore.maxDistance = 40f;
+        water.voice = Source("Voice", pond.transform, null);
+        water.voice.maxDistance = 30f;
+        water.smallSplashes = [Clip("SmallSplash", 1f)];
+        water.bigSplashes = [Clip("BigSplash", 1.5f)];
+        water.wading = [Clip("Wading", 1f)];
+        water.headUnder = [Clip("HeadUnder", 1f)];
+        water.headUp = [Clip("HeadUp", 1f)];
+        pond.SetActive(true);
+        return water;
+    }
+
+    private static AudioClip Clip(string name, float length) => new() { name = name, length = length };
+
+    private static AudioSource Source(string name, Transform parent, AudioClip? clip)
+    {
+        GameObject source = new(name);
+        source.transform.parent = parent;
+        AudioSource audio = source.AddComponent<AudioSource>();
+        audio.clip = clip;
+        return audio;
+    }
+
+    /// <summary>An enemy of the size outside, spawned by the round, at the pond's north bank.</summary>
+    public static EnemyAI AddEnemy(EnemySize? size)
+    {
+        GameObject enemy = new("Enemy");
+        enemy.transform.parent = Root!.transform;
+        enemy.transform.position = new Vector3(27f, 0f, 33f);
+        EnemyAI ai = enemy.AddComponent<EnemyAI>();
+        ai.isOutside = true;
+        ai.enemyType = size == null ? null : new EnemyType { name = size + "Enemy", EnemySize = size.Value };
+        RoundManager.Instance!.SpawnedEnemies.Add(ai);
+        return ai;
+    }
+
+    /// <summary>Puts the player's feet at the point, with its camera (the listener) the height above them.</summary>
+    public static void PlacePlayer(Vector3 feet, float camera = 1.7f)
+    {
+        Player.transform.position = feet;
+        Player.gameplayCamera!.transform.position = feet + new Vector3(0f, camera, 0f);
+    }
+
+    /// <summary>
+    /// Moves the waders to where they are at the level time: the player walks east at 2 m/s from
+    /// the bank at x = 14 into the pond (at t = 3 s) up to x = 24, ducks its head below the
+    /// surface from 5.5 s to 6.5 s; the enemy walks south at 2 m/s from z = 33 into the pond (at
+    /// t = 1.5 s) up to z = 26.
+    /// </summary>
+    public static void MoveWaders()
+    {
+        float t = Time.timeSinceLevelLoad;
+        PlacePlayer(new Vector3(System.Math.Min(14f + 2f * t, 24f), 0f, 25f), t >= 5.5f && t < 6.5f ? -0.5f : 1.7f);
+        Enemy!.transform.position = new Vector3(27f, 0f, System.Math.Max(33f - 2f * t, 26f));
+    }
 
     /// <summary>Runs frames of <see cref="Frame"/> seconds for about that long, calling back after each.</summary>
     public static void Run(float seconds, System.Action? afterFrame = null)

@@ -13,9 +13,15 @@ Console.WriteLine("Weights on the landing: " + Host.Weights());
 Console.WriteLine("Weather on the moon: " + Host.WeatherWeights(Host.Level));
 Console.WriteLine("Weather on another level: " + Host.WeatherWeights(Host.OtherLevel));
 Console.WriteLine($"Footsteps at x = 50, 150, 250: {Host.Footstep(50f, 150f)}, {Host.Footstep(150f, 150f)}, {Host.Footstep(250f, 150f)}");
+AudioSource.Played += source => Console.WriteLine(
+    $"Sound {source.clip!.name} starts at {source.transform.position}, volume {source.volume:0.00}");
+Host.MoveWaders();
 int step = -1;
 void AfterFrame()
 {
+    Host.MoveWaders();
+    if (Time.frameCount % 10 == 0)
+        Console.WriteLine($"At {Time.timeSinceLevelLoad:0.0} s the shore sound is at {Host.Pond!.shore.transform.position}");
     if (Host.Garland != null && (int)(Time.timeSinceLevelLoad / Host.Garland.interval) != step)
     {
         step = (int)(Time.timeSinceLevelLoad / Host.Garland.interval);
@@ -25,6 +31,9 @@ void AfterFrame()
 Host.Run(1.1f, AfterFrame);
 foreach (ParticleSystem system in Host.ParticleSystems)
     Console.WriteLine("Trigger of " + Host.Trigger(system));
-Host.Run(4f, AfterFrame);
+Host.Run(6.9f, AfterFrame);
+Host.PlacePlayer(new Vector3(200f, 0f, 200f));
+Host.Run(0.2f);
+Console.WriteLine($"With the listener 170 m away, the shore sound is playing: {Host.Pond!.shore.isPlaying}");
 Host.TakeOff();
 Console.WriteLine("Weights after the take-off: " + Host.Weights());
