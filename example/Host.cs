@@ -50,6 +50,8 @@ public static class Host
     public static WaterSound? Pond { get; private set; }
     /// <summary>A Medium enemy outside, that walks into the pond.</summary>
     public static EnemyAI? Enemy { get; private set; }
+    /// <summary>The runs of the pond's square: rows z 0 to 9, each from x 0 to 9.</summary>
+    public static readonly int[] Square = [.. Enumerable.Range(0, 10).SelectMany(z => new[] { z, 0, 9 })];
     /// <summary>Seconds per frame that the host runs.</summary>
     public const float Frame = 0.1f;
     /// <summary>The scene of the current landing, null between landings.</summary>
@@ -89,7 +91,7 @@ public static class Host
         BuildTerrain();
         BuildSnow();
         Garland = Scene == FestiveScene ? BuildGarland() : null;
-        Pond = BuildPond(new Vector3(20f, 0f, 20f), [.. Enumerable.Range(0, 10).SelectMany(z => new[] { z, 0, 9 })]);
+        Pond = BuildPond(new Vector3(20f, 0f, 20f), Square);
         Enemy = AddEnemy(EnemySize.Medium);
         RoundManager.Instance.RefreshEnemiesList();
         RoundManager.Instance.SpawnScrapInLevel();

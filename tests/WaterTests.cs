@@ -11,7 +11,6 @@ public class WaterTests : IDisposable
 {
     /// <summary>Where the rules' ponds lie, away from the moon's pond.</summary>
     private static readonly Vector3 Away = new(100f, 0f, 100f);
-    private static readonly int[] Square = [.. Enumerable.Range(0, 10).SelectMany(z => new[] { z, 0, 9 })];
     /// <summary>Each sound as it starts: its source, clip, position and volume.</summary>
     private readonly List<(AudioSource source, string clip, Vector3 at, float volume)> played = [];
 
@@ -70,7 +69,7 @@ public class WaterTests : IDisposable
     [Fact]
     public void NoSplashWhenFirstSeenInTheWaterTeleportedFallingOrOutOfTheVoicesReach()
     {
-        WaterSound pond = Host.BuildPond(Away, Square);
+        WaterSound pond = Host.BuildPond(Away, Host.Square);
         Host.PlacePlayer(Away + new Vector3(-0.3f, 0f, 5f));
         EnemyAI inside = Wader(EnemySize.Medium, 2f);
         inside.transform.position = Away + new Vector3(2f, 0f, 2f);
@@ -91,7 +90,7 @@ public class WaterTests : IDisposable
     [Fact]
     public void ATinyEnemyOrOneWithNoTypeSplashesSmall()
     {
-        WaterSound pond = Host.BuildPond(Away, Square);
+        WaterSound pond = Host.BuildPond(Away, Host.Square);
         Host.PlacePlayer(Away + new Vector3(-3f, 0f, 0f));
         Step(Wader(EnemySize.Tiny, 2f), Wader(null, 6f));
         Assert.Equal(["SmallSplash", "SmallSplash"], Sounds(pond));
@@ -100,7 +99,7 @@ public class WaterTests : IDisposable
     [Fact]
     public void WhenEveryVoiceIsBusyTheNextInTurnIsReused()
     {
-        WaterSound pond = Host.BuildPond(Away, Square, voices: 2);
+        WaterSound pond = Host.BuildPond(Away, Host.Square, voices: 2);
         Host.PlacePlayer(Away + new Vector3(-3f, 0f, 0f));
         Step(Wader(EnemySize.Tiny, 2f), Wader(EnemySize.Tiny, 4f), Wader(EnemySize.Tiny, 6f));
         Assert.Equal(["Voice", "Voice 2", "Voice"], Voices(pond).Select(v => v.source));
