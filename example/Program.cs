@@ -34,6 +34,6 @@ foreach (ParticleSystem system in Host.ParticleSystems)
 Host.Run(6.9f, AfterFrame);
 Host.PlacePlayer(new Vector3(200f, 0f, 200f));
 Host.Run(0.2f);
-Console.WriteLine($"With the listener 170 m away, the shore sound is playing: {Host.Pond!.shore.isPlaying}");
+Console.WriteLine($"With the listener 240 m from the pond, the shore sound is playing: {Host.Pond!.shore.isPlaying}");
 Host.TakeOff();
 Console.WriteLine("Weights after the take-off: " + Host.Weights());
