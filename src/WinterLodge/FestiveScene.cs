@@ -210,10 +210,10 @@ internal static class FestiveScene
 
         // Hooks at once if the moon registry is already frozen, otherwise on its freeze event, so
         // the hooking happens whether Init runs before or after the freeze.
-        if (Dawn.LethalContent.Moons.IsFrozen)
+        if (LethalContent.Moons.IsFrozen)
             HookScenes();
         else
-            Dawn.LethalContent.Moons.OnFreeze += HookScenes;
+            LethalContent.Moons.OnFreeze += HookScenes;
         // The loaded handler only logs. The unloaded handler is the one that restores the weights.
         SceneManager.sceneLoaded += OnSceneLoaded;
         SceneManager.sceneUnloaded += OnSceneUnloaded;
@@ -221,7 +221,7 @@ internal static class FestiveScene
         harmony.PatchAll(typeof(SpawnPatches));
         // Keeps the moon level's scene name in step with the scene that is loading.
         harmony.Patch(AccessTools.Method(typeof(SceneManager), "Internal_SceneLoaded"),
-            prefix: new HarmonyMethod(typeof(FestiveScene), nameof(MatchLevelToLoadedScene)) { priority = 800 });
+            prefix: new HarmonyMethod(typeof(FestiveScene), nameof(MatchLevelToLoadedScene)) { priority = Priority.First });
     }
 
     /// <summary>
