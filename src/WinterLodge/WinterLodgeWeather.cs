@@ -62,8 +62,8 @@ internal static class WinterLodgeWeather
             return;
         }
 
-        // A vanilla type of -1 is looked up under the None entry.
-        string name = (int)__instance.VanillaWeatherType == -1 ? "None" : __instance.Name;
+        // The vanilla None weather is looked up under the None entry.
+        string name = __instance.VanillaWeatherType == LevelWeatherType.None ? "None" : __instance.Name;
         // A weather without a configured entry gets weight 0, and negative values also become 0.
         int weight = weights.TryGetValue(name, out ConfigEntry<int> entry) ? Math.Max(0, entry.Value) : 0;
 
