@@ -19,7 +19,7 @@ namespace WinterLodge;
 [HarmonyPatch(typeof(PlayerControllerB), nameof(PlayerControllerB.GetCurrentMaterialStandingOn))]
 internal static class TerrainFootsteps
 {
-    private static readonly HashSet<string> Scenes = ["WinterLodgeScene", WinterLodge.FestiveScene.FestiveSceneName];
+    private static readonly HashSet<string> Scenes = [FestiveScene.NormalSceneName, FestiveScene.FestiveSceneName];
 
     /// <summary>
     /// Footstep surface indices per terrain layer, in TerrainData.terrainLayers order, mapped
@@ -39,11 +39,11 @@ internal static class TerrainFootsteps
     private static int[] MapLayers(TerrainData data, FootstepSurface[] surfaces)
     {
         int snow = Find(surfaces, "Snow"), rock = Find(surfaces, "Rock"), gravel = Find(surfaces, "Gravel");
-        TerrainLayer?[] terrains = data.terrainLayers;
-        int[] result = new int[terrains.Length];
-        for (int i = 0; i < terrains.Length; i++)
+        TerrainLayer?[] layers = data.terrainLayers;
+        int[] result = new int[layers.Length];
+        for (int i = 0; i < layers.Length; i++)
         {
-            TerrainLayer? layer = terrains[i];
+            TerrainLayer? layer = layers[i];
             string name = layer != null ? layer.name.ToLowerInvariant() : "";
             // The checks run in order, so a name like "snowrock" counts as snow and "rockpath"
             // counts as gravel.
