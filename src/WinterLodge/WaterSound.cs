@@ -239,11 +239,11 @@ public class WaterSound : MonoBehaviour
         // 3, so 7 by 7 buckets are scanned.
         int range = Mathf.CeilToInt(reach / (cellSize * Bucket));
         int cx = FloorDiv(around.x, Bucket);
-        int cy = FloorDiv(around.y, Bucket);
+        int cz = FloorDiv(around.y, Bucket);
 
         for (int bx = cx - range; bx <= cx + range; bx++)
         {
-            for (int bz = cy - range; bz <= cy + range; bz++)
+            for (int bz = cz - range; bz <= cz + range; bz++)
             {
                 if (!shoreCells.TryGetValue(new Vector2Int(bx, bz), out List<Vector2Int> list)) continue;
 
@@ -251,12 +251,12 @@ public class WaterSound : MonoBehaviour
                 {
                     // Clamping the point into the cell's square gives that cell's nearest point to
                     // it.
-                    float cx2 = Mathf.Clamp(local.x, cell.x * cellSize, (cell.x + 1) * cellSize);
-                    float cz2 = Mathf.Clamp(local.z, cell.y * cellSize, (cell.y + 1) * cellSize);
+                    float nearX = Mathf.Clamp(local.x, cell.x * cellSize, (cell.x + 1) * cellSize);
+                    float nearZ = Mathf.Clamp(local.z, cell.y * cellSize, (cell.y + 1) * cellSize);
                     // The height gap is added, so a listener high above the shore can be out of
                     // reach.
-                    float sqr = (cx2 - local.x) * (cx2 - local.x)
-                              + (cz2 - local.z) * (cz2 - local.z)
+                    float sqr = (nearX - local.x) * (nearX - local.x)
+                              + (nearZ - local.z) * (nearZ - local.z)
                               + local.y * local.y;
 
                     // Starting at reach squared with a strict compare means only cells strictly
@@ -265,7 +265,7 @@ public class WaterSound : MonoBehaviour
                     {
                         bestSqr = sqr;
                         found = true;
-                        nearest = transform.position + new Vector3(cx2, 0f, cz2);
+                        nearest = transform.position + new Vector3(nearX, 0f, nearZ);
                     }
                 }
             }
