@@ -77,10 +77,10 @@ public class GarlandColorCycle : MonoBehaviour
     private void Update()
     {
         // Example: with an interval of 1.5, a level time of 4.6 s gives step 3.
-        int time = (int)(Time.timeSinceLevelLoad / interval);
-        if (time == step)
+        int currentStep = (int)(Time.timeSinceLevelLoad / interval);
+        if (currentStep == step)
             return;
-        step = time;
+        step = currentStep;
 
         foreach (Garland garland in garlands)
         {
